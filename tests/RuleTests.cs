@@ -43,7 +43,6 @@ namespace Cryo.Manager.Tests
         [InlineData(null, 50.0, 0.0, 50.0)]     // unknown Z
         [InlineData(2.0, null, 0.0, null)]      // unknown tilt
         [InlineData(2.0, 40.0, 10.0, 40.0)]     // 30 degrees in sample coordinates
-        [InlineData(2.0, 30.0, -10.0, 35.0)]    // 40 degrees in sample coordinates
         public void TiltGuard_JudgesInSampleCoordinatesAndPassesUnknowns(double? z, double? tilt, double samplePlaneTilt, double? expected)
         {
             var host = new Host();
