@@ -15,7 +15,7 @@ using Xunit;
 namespace Cryo.Manager.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths the jobs rest on.
+    /// The rules, branches and error paths that the plug-in's work rests on.
     /// </summary>
     public class RuleTests
     {

@@ -17,9 +17,9 @@ using Xunit;
 namespace Cryo.Manager.Tests
 {
     /// <summary>
-    /// One test a job, through the start with the stand-in host and microscope.
+    /// One test for each thing the plug-in does, through its start class with the stand-in host and microscope.
     /// </summary>
-    public class JobTests
+    public class PluginTests
     {
         [Fact]
         public void Start_HandsSiteManagerToHostAndRegistersTiltGuard()
